@@ -52,7 +52,7 @@ namespace EldeTo
 
             // The property is asked for as a long, and the result becomes the return value typed
             // as ENUM_CATYPES.
-            return pConfig.GetCAProperty(CAConfig, CrPropCatype ,0, ProptypeLong, 0);        
+            return (ENUM_CATYPES)pConfig.GetCAProperty(CAConfig, CrPropCatype ,0, ProptypeLong, 0);        
         }
 
         // Get available templates for a given CA_Config string
