@@ -23,8 +23,7 @@ namespace EldeTo
             
             // CC_DEFAULTCONFIG asks for the default configuration without showing a picker;
             // CC_UIPICKCONFIG would show one instead.
-            var config = pConfig.GetConfig(CC_DEFAULTCONFIG);
-            return config;  
+            return pConfig.GetConfig(CC_DEFAULTCONFIG);
         }
 
         public enum ENUM_CATYPES
